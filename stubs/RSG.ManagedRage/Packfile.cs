@@ -18,6 +18,11 @@ namespace RSG.ManagedRage
         private List<PackEntry> _entries = new List<PackEntry>();
 
         /// <summary>
+        /// The file entries keyed by their folders and name joined with '\', for FindEntry.
+        /// </summary>
+        private Dictionary<string, PackEntry> _entriesByPath = new Dictionary<string, PackEntry>();
+
+        /// <summary>
         /// Every file entry, without the folders.
         /// </summary>
         public IEnumerable<PackEntry> Entries
@@ -47,7 +52,7 @@ namespace RSG.ManagedRage
 
                 byte[] table = reader.ReadBytes((int)(entryCount * 16));
                 byte[] names = reader.ReadBytes((int)namesLength);
-                _entries = new List<PackEntry>();
+                Close();
                 AddFolder(table, names, 0, "");
                 return true;
             }
@@ -58,8 +63,8 @@ namespace RSG.ManagedRage
         /// </summary>
         public PackEntry FindEntry(string path)
         {
-            string wanted = path.Replace('/', '\\');
-            return _entries.Find(e => (e.Path.Length == 0 ? e.Name : e.Path + "\\" + e.Name) == wanted);
+            PackEntry entry;
+            return _entriesByPath.TryGetValue(path.Replace('/', '\\'), out entry) ? entry : null;
         }
 
         /// <summary>
@@ -68,6 +73,7 @@ namespace RSG.ManagedRage
         public void Close()
         {
             _entries = new List<PackEntry>();
+            _entriesByPath = new Dictionary<string, PackEntry>();
         }
 
         private void AddFolder(byte[] table, byte[] names, int index, string path)
@@ -77,15 +83,18 @@ namespace RSG.ManagedRage
             for (int child = first; child < first + count; child++)
             {
                 int offset = child * 16;
-                if (BitConverter.ToUInt32(table, offset + 4) == FolderMarker)
+                bool folder = BitConverter.ToUInt32(table, offset + 4) == FolderMarker;
+                string name = ReadName(names, folder ? (int)BitConverter.ToUInt32(table, offset) : BitConverter.ToUInt16(table, offset));
+                string joined = path.Length == 0 ? name : path + "\\" + name;
+                if (folder)
                 {
-                    string name = ReadName(names, (int)BitConverter.ToUInt32(table, offset));
-                    AddFolder(table, names, child, path.Length == 0 ? name : path + "\\" + name);
+                    AddFolder(table, names, child, joined);
                 }
                 else
                 {
-                    string name = ReadName(names, BitConverter.ToUInt16(table, offset));
-                    _entries.Add(new PackEntry { Path = path, Name = name });
+                    var entry = new PackEntry { Path = path, Name = name };
+                    _entries.Add(entry);
+                    _entriesByPath[joined] = entry;
                 }
             }
         }

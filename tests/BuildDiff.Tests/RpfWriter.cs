@@ -32,10 +32,9 @@ namespace BuildDiff.Tests
 
             var names = new MemoryStream();
             names.WriteByte(0);
-            var entries = new List<uint[]> { null };
+            var entries = new List<uint[]> { new uint[] { 0, 0x7FFFFF00, 0, 0 } };
             var folders = new Queue<KeyValuePair<int, SortedDictionary<string, object>>>();
             folders.Enqueue(new KeyValuePair<int, SortedDictionary<string, object>>(0, root));
-            entries[0] = new uint[] { 0, 0x7FFFFF00, 0, 0 };
             while (folders.Count > 0)
             {
                 var folder = folders.Dequeue();
