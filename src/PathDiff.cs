@@ -334,81 +334,86 @@ namespace BuildDiff
                     continue;
                 }
 
-                //Generate the diff for from path1 to path2
-                DiffResults internalRPFDiffResult = new DiffResults();
-                // Registered before entries are added, so the result object is filled in place
-                // after it is stored.
-                ret.RPFInternalDiffs.Add(rpfPath, internalRPFDiffResult);
-
-                //Check every file entry in path A, look for a match in path B
-                foreach (RSG.ManagedRage.PackEntry entry1 in model1.RPFdata.Entries)
+                try
                 {
-                    DiffStatus status = new DiffStatus();
+                    //Generate the diff for from path1 to path2
+                    DiffResults internalRPFDiffResult = new DiffResults();
+                    // Registered before entries are added, so the result object is filled in place
+                    // after it is stored.
+                    ret.RPFInternalDiffs.Add(rpfPath, internalRPFDiffResult);
 
-                    // Names are normalized to forward slashes so lookups in the other archive
-                    // match regardless of separator style.
-                    string path = GeneratePackEntryFileName(entry1);
-                    var entry2 = model2.RPFdata.FindEntry(path);
-                    
-                    if (entry2 == null)
-                        status.DiffState = eDiffState.eOnlyInA;
-                    else
-                        status.DiffState = eDiffState.eInBoth;
-
-                    // Two entries in one archive that normalize to the same name make Add throw
-                    // and end the comparison.
-                    internalRPFDiffResult.FileDiffs.Add(path, status);
-                }
-
-                //Now we need to find all the entries that are in path B but not A
-                foreach (RSG.ManagedRage.PackEntry entry2 in model2.RPFdata.Entries)
-                {
-                    DiffStatus status = new DiffStatus();
-
-                    string path = GeneratePackEntryFileName(entry2);
-                    var entry1 = model1.RPFdata.FindEntry(path);
-
-                    // Entries already recorded from A are skipped here, so no key is added twice
-                    // from the B side.
-                    if (entry1 == null)
+                    //Check every file entry in path A, look for a match in path B
+                    foreach (RSG.ManagedRage.PackEntry entry1 in model1.RPFdata.Entries)
                     {
-                        status.DiffState = eDiffState.eOnlyInB;
+                        DiffStatus status = new DiffStatus();
+
+                        // Names are normalized to forward slashes so lookups in the other archive
+                        // match regardless of separator style.
+                        string path = GeneratePackEntryFileName(entry1);
+                        var entry2 = model2.RPFdata.FindEntry(path);
+                    
+                        if (entry2 == null)
+                            status.DiffState = eDiffState.eOnlyInA;
+                        else
+                            status.DiffState = eDiffState.eInBoth;
+
+                        // Two entries in one archive that normalize to the same name make Add throw
+                        // and end the comparison.
                         internalRPFDiffResult.FileDiffs.Add(path, status);
                     }
-                }
 
-                //Cycle through all the entries, update counts, show mismatches
-                var missingFrom1 = internalRPFDiffResult.GetMatchingState(eDiffState.eOnlyInA);
-                var missingFrom2 = internalRPFDiffResult.GetMatchingState(eDiffState.eOnlyInB);
-                var inBoth = internalRPFDiffResult.GetMatchingState(eDiffState.eInBoth);
-
-                // Mismatches go only to the debug log; the report file gets them later from the
-                // stored results.
-                if (missingFrom1.Count() > 0 || missingFrom2.Count() > 0)
-                {
-                    string report = inBoth.Count + " Files found in both paths \n";
-
-                    if(missingFrom1.Count() > 0)
+                    //Now we need to find all the entries that are in path B but not A
+                    foreach (RSG.ManagedRage.PackEntry entry2 in model2.RPFdata.Entries)
                     {
-                        report += missingFrom1.Count + " Files found only in " + fullPath1;
+                        DiffStatus status = new DiffStatus();
 
-                        if (missingFrom2.Count() > 0)
+                        string path = GeneratePackEntryFileName(entry2);
+                        var entry1 = model1.RPFdata.FindEntry(path);
+
+                        // Entries already recorded from A are skipped here, so no key is added twice
+                        // from the B side.
+                        if (entry1 == null)
                         {
-                            report += "\n";
+                            status.DiffState = eDiffState.eOnlyInB;
+                            internalRPFDiffResult.FileDiffs.Add(path, status);
                         }
                     }
 
-                    if(missingFrom2.Count() > 0)
-                        report += missingFrom2.Count + " Files found only in " + fullPath2;
+                    //Cycle through all the entries, update counts, show mismatches
+                    var missingFrom1 = internalRPFDiffResult.GetMatchingState(eDiffState.eOnlyInA);
+                    var missingFrom2 = internalRPFDiffResult.GetMatchingState(eDiffState.eOnlyInB);
+                    var inBoth = internalRPFDiffResult.GetMatchingState(eDiffState.eInBoth);
 
-                    Log.DebugLog.Debug("RPF contents mismatch: " + rpfPath + " \n" + report);
+                    // Mismatches go only to the debug log; the report file gets them later from the
+                    // stored results.
+                    if (missingFrom1.Count() > 0 || missingFrom2.Count() > 0)
+                    {
+                        string report = inBoth.Count + " Files found in both paths \n";
+
+                        if(missingFrom1.Count() > 0)
+                        {
+                            report += missingFrom1.Count + " Files found only in " + fullPath1;
+
+                            if (missingFrom2.Count() > 0)
+                            {
+                                report += "\n";
+                            }
+                        }
+
+                        if(missingFrom2.Count() > 0)
+                            report += missingFrom2.Count + " Files found only in " + fullPath2;
+
+                        Log.DebugLog.Debug("RPF contents mismatch: " + rpfPath + " \n" + report);
+                    }
+
+                    // Counts entries that differ, not archives: 3 only in A plus 2 only in B adds 5.
+                    ret.CountMismatching += missingFrom1.Count() + missingFrom2.Count();
                 }
-
-                // Counts entries that differ, not archives: 3 only in A plus 2 only in B adds 5.
-                ret.CountMismatching += missingFrom1.Count() + missingFrom2.Count();
-
-                model1.UnloadPackFile();
-                model2.UnloadPackFile();
+                finally
+                {
+                    model1.UnloadPackFile();
+                    model2.UnloadPackFile();
+                }
             }
 
             return ret;
