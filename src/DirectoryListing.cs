@@ -53,10 +53,10 @@ namespace BuildDiff
             }
             
             //Add a list of full path RPF files here
-            string[] RFPFiles = System.IO.Directory.GetFiles(path, "*.rpf");
+            string[] rpfFiles = System.IO.Directory.GetFiles(path, "*.rpf");
             // Archives are also in the general file set; this second scan keeps a separate set
             // holding only the .rpf files.
-            foreach (string f in RFPFiles)
+            foreach (string f in rpfFiles)
             {
                 RPFFiles.Add(f);
                 RelativeRPFFiles.Add(f.Remove(0, RootPath.Length));
