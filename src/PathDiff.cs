@@ -62,16 +62,16 @@ namespace BuildDiff
         private string GetFileResultsSummary(DiffResults results,
             DirectoryListing path1, DirectoryListing path2)
         {
-            var missingFromA = results.GetMatchingState(eDiffState.eOnlyInA);
-            var missingFromB = results.GetMatchingState(eDiffState.eOnlyInB);
+            var onlyInA = results.GetMatchingState(eDiffState.eOnlyInA);
+            var onlyInB = results.GetMatchingState(eDiffState.eOnlyInB);
             var identical = results.GetMatchingState(eDiffState.eInBoth);
 
             // "only in" here means present only in that root, so A's count sits next to path1's
             // root.
             string reportString = 
                 identical.Count + " Files found in both paths \n" +
-                missingFromA.Count + " Files found only in " + path1.RootPath + "\n" +
-                missingFromB.Count + " Files found only in " + path2.RootPath;
+                onlyInA.Count + " Files found only in " + path1.RootPath + "\n" +
+                onlyInB.Count + " Files found only in " + path2.RootPath;
 
             return reportString;
         }
@@ -81,8 +81,8 @@ namespace BuildDiff
             DirectoryListing path1,
             DirectoryListing path2)
         {
-            int missingFromA = 0;
-            int missingFromB = 0;
+            int onlyInA = 0;
+            int onlyInB = 0;
             int identical = 0;
 
             foreach (var rpf in results.RPFInternalDiffs)
@@ -94,8 +94,8 @@ namespace BuildDiff
                 var missing2 = rpfDiff.GetMatchingState(eDiffState.eOnlyInB);
                 var matching = rpfDiff.GetMatchingState(eDiffState.eInBoth);
 
-                missingFromA += missing1.Count();
-                missingFromB += missing2.Count();
+                onlyInA += missing1.Count();
+                onlyInB += missing2.Count();
                 identical += matching.Count();
             }
 
@@ -103,8 +103,8 @@ namespace BuildDiff
             // are merged into one figure.
             string reportString =
                identical + " Files found in RPFs matching in both paths \n" +
-               missingFromA + " Files found only in " + path1.RootPath + "\n" +
-               missingFromB + " Files found only in " + path2.RootPath;
+               onlyInA + " Files found only in " + path1.RootPath + "\n" +
+               onlyInB + " Files found only in " + path2.RootPath;
 
             return reportString;
         }
@@ -380,34 +380,34 @@ namespace BuildDiff
                     }
 
                     //Cycle through all the entries, update counts, show mismatches
-                    var missingFrom1 = internalRPFDiffResult.GetMatchingState(eDiffState.eOnlyInA);
-                    var missingFrom2 = internalRPFDiffResult.GetMatchingState(eDiffState.eOnlyInB);
+                    var onlyInA = internalRPFDiffResult.GetMatchingState(eDiffState.eOnlyInA);
+                    var onlyInB = internalRPFDiffResult.GetMatchingState(eDiffState.eOnlyInB);
                     var inBoth = internalRPFDiffResult.GetMatchingState(eDiffState.eInBoth);
 
                     // Mismatches go only to the debug log; the report file gets them later from the
                     // stored results.
-                    if (missingFrom1.Count() > 0 || missingFrom2.Count() > 0)
+                    if (onlyInA.Count() > 0 || onlyInB.Count() > 0)
                     {
                         string report = inBoth.Count + " Files found in both paths \n";
 
-                        if(missingFrom1.Count() > 0)
+                        if(onlyInA.Count() > 0)
                         {
-                            report += missingFrom1.Count + " Files found only in " + fullPath1;
+                            report += onlyInA.Count + " Files found only in " + fullPath1;
 
-                            if (missingFrom2.Count() > 0)
+                            if (onlyInB.Count() > 0)
                             {
                                 report += "\n";
                             }
                         }
 
-                        if(missingFrom2.Count() > 0)
-                            report += missingFrom2.Count + " Files found only in " + fullPath2;
+                        if(onlyInB.Count() > 0)
+                            report += onlyInB.Count + " Files found only in " + fullPath2;
 
                         Log.DebugLog.Debug("RPF contents mismatch: " + rpfPath + " \n" + report);
                     }
 
                     // Counts entries that differ, not archives: 3 only in A plus 2 only in B adds 5.
-                    ret.CountMismatching += missingFrom1.Count() + missingFrom2.Count();
+                    ret.CountMismatching += onlyInA.Count() + onlyInB.Count();
                 }
                 finally
                 {
