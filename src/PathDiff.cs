@@ -87,7 +87,6 @@ namespace BuildDiff
 
             foreach (var rpf in results.RPFInternalDiffs)
             {
-                string rpfName = rpf.Key;
                 DiffResults rpfDiff = rpf.Value;
 
                 var missing1 = rpfDiff.GetMatchingState(eDiffState.eOnlyInA);
@@ -216,10 +215,8 @@ namespace BuildDiff
         {
             log.Info("\n\n------------ Detailed File Breakdown ------------");
 
-            var fileDiff = results;
-
-            var missing1 = fileDiff.GetMatchingState(eDiffState.eOnlyInA);
-            var missing2 = fileDiff.GetMatchingState(eDiffState.eOnlyInB);
+            var missing1 = results.GetMatchingState(eDiffState.eOnlyInA);
+            var missing2 = results.GetMatchingState(eDiffState.eOnlyInB);
 
             int missingCountForA = missing1.Count();
             int missingCountForB = missing2.Count();
